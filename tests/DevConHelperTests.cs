@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using DriverInstallLib;
 using Xunit;
 
 namespace DriverInstallLib.Tests
