@@ -65,9 +65,9 @@ namespace DriverInstallLib
             var match = Regex.Match(stdOut, "(Driver|Device) is (?<a>[\\w]+)");
             if (match == null || match.Length == 0)
                 return DriverStatus.error;
-            // Enum.Parse is case sensitive, so a captured word that is not exactly a DriverStatus
-            // name throws instead of returning error.
-            return (DriverStatus)Enum.Parse(typeof(DriverStatus), match.Groups["a"].Value);
+            // A captured word that is not exactly a DriverStatus name, such as "stopped", returns error.
+            DriverStatus status;
+            return Enum.TryParse(match.Groups["a"].Value, out status) ? status : DriverStatus.error;
         }
 
         public static void UpdateDriver(string infoPath, string hardwareId)

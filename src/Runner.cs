@@ -22,6 +22,7 @@ namespace DriverInstallLib
             // pipe while we wait on it.
             var output = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
+            p.Dispose();
             return output;
         }
 
@@ -51,9 +52,11 @@ namespace DriverInstallLib
             };
             process.Start();
             process.BeginOutputReadLine();
-            // Standard error is redirected but never read, so heavy error output could fill its
-            // pipe and stall the child.
+            // Standard error is read and dropped, so heavy error output cannot fill its pipe and
+            // stall the child.
+            process.BeginErrorReadLine();
             process.WaitForExit();
+            process.Dispose();
         }
 
         /// <summary>

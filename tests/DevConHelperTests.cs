@@ -57,6 +57,9 @@ namespace DriverInstallLib.Tests
 
             Assert.Equal(DriverStatus.running, DevConHelper.GetStatus("ROOT\\MEDIA\\0000"));
             Assert.Equal(DriverStatus.error, DevConHelper.GetStatus("ROOT\\MEDIA\\0009"));
+
+            File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "devices.txt"), "ROOT\\MEDIA\\0000\tTEST\\SPEAKER\tMedia\tTest Speaker\tstopped\n");
+            Assert.Equal(DriverStatus.error, DevConHelper.GetStatus("ROOT\\MEDIA\\0000"));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 // Stand-in for Windows' devcon.exe, which cannot run here. It keeps its devices in devices.txt beside
-// itself, one a line (instance path, hardware ID, setup class, description, tab-separated), and answers
-// only the commands DevConHelper sends, with the texts DevConHelper looks for.
+// itself, one a line (instance path, hardware ID, setup class, description and, when not running, a
+// state such as "stopped", tab-separated), and answers only the commands DevConHelper sends, with the
+// texts DevConHelper looks for.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -61,7 +62,8 @@ namespace DevCon
                         + string.Join("\n", inClass.Select(d => $"{d[0]}: {d[3]}"));
                 }
                 case "status":
-                    return device == null ? "No matching devices found." : $"{device[0]}\n    Driver is running.";
+                    return device == null ? "No matching devices found."
+                        : $"{device[0]}\n    {(device.Length > 4 ? "Device is " + device[4] : "Driver is running")}.";
                 case "remove":
                     if (device == null)
                         return "No devices were removed.";
