@@ -8,11 +8,12 @@ namespace DriverInstallLib.Tests
     // One class, so that the tests share the stand-in's devices.txt one at a time.
     public class DevConHelperTests : IDisposable
     {
+        private static readonly string devicesFile = Path.Combine(AppContext.BaseDirectory, "devices.txt");
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
 
         public DevConHelperTests()
         {
-            File.Delete(Path.Combine(AppContext.BaseDirectory, "devices.txt"));
+            File.Delete(devicesFile);
         }
 
         public void Dispose()
@@ -58,7 +59,7 @@ namespace DriverInstallLib.Tests
             Assert.Equal(DriverStatus.running, DevConHelper.GetStatus("ROOT\\MEDIA\\0000"));
             Assert.Equal(DriverStatus.error, DevConHelper.GetStatus("ROOT\\MEDIA\\0009"));
 
-            File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "devices.txt"), "ROOT\\MEDIA\\0000\tTEST\\SPEAKER\tMedia\tTest Speaker\tstopped\n");
+            File.WriteAllText(devicesFile, "ROOT\\MEDIA\\0000\tTEST\\SPEAKER\tMedia\tTest Speaker\tstopped\n");
             Assert.Equal(DriverStatus.error, DevConHelper.GetStatus("ROOT\\MEDIA\\0000"));
         }
 
