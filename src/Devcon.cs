@@ -62,12 +62,12 @@ namespace DriverInstallLib
             // The leading "@" makes devcon treat the value as a device instance path rather than a
             // hardware ID.
             var stdOut = Runner.Exec(AppDomain.CurrentDomain.BaseDirectory + "/devcon.exe", $"status {QuoteArg("@" + driverPath)}");
-            var match = Regex.Match(stdOut, "(Driver|Device) is (?<a>[\\w]+)");
+            var match = Regex.Match(stdOut, "(Driver|Device) is (?<status>[\\w]+)");
             if (match == null || match.Length == 0)
                 return DriverStatus.error;
             // A captured word that is not exactly a DriverStatus name, such as "stopped", returns error.
             DriverStatus status;
-            return Enum.TryParse(match.Groups["a"].Value, out status) ? status : DriverStatus.error;
+            return Enum.TryParse(match.Groups["status"].Value, out status) ? status : DriverStatus.error;
         }
 
         public static void UpdateDriver(string infoPath, string hardwareId)
