@@ -35,13 +35,13 @@ namespace DriverInstallLib
                     {
                         // Text before the first colon becomes Path and text after it becomes Name;
                         // anything after a second colon is dropped.
-                        var half = line.Split(':');
-                        if (half.Length > 1)
+                        var parts = line.Split(':');
+                        if (parts.Length > 1)
                         {
                             drivers.Add(new DriverInfo()
                             {
-                                Name = half[1].Trim(),
-                                Path = half[0].Trim()
+                                Name = parts[1].Trim(),
+                                Path = parts[0].Trim()
                             });
                         }
                     }
